@@ -168,21 +168,43 @@ namespace MailNotifier
 					Encoding enc=Encoding.GetEncoding(ret.Substring(n1+1,n2-n1-1));
 					ret=ret.Remove(0,n2+1);
 					n1=ret.IndexOf("?");
-					// Encoding (Base64 or Quoted Printable) now is only Base64
+					// Encoding (Base64 or Quoted Printable)
+					bool q=ret.Substring(0,n1).ToUpper()=="Q";
 					ret=ret.Remove(0,n1+1);
 					n1=ret.IndexOf("?");
 					// Text
-					byte[] bytes=Convert.FromBase64String(ret.Substring(0,n1));
+					byte[] bytes=q?decodeQ(ret.Substring(0,n1)):Convert.FromBase64String(ret.Substring(0,n1));
 					string txt=enc.GetString(bytes);
-					// Email If Present
-					n2=ret.IndexOf("<",n1);
-					if (n2==-1) n2=ret.Length;
+					// Email If Present in this line
+					int end=ret.IndexOf("\r\n");
+					n2=ret.IndexOf("<",n1,end-n1);
+					if (n2==-1) n2=end;
 					ret=ret.Remove(0,n2);
 					ret=txt+" "+ret;
 				}
 			}
 			ret=ret.Substring(0,ret.IndexOf("\r\n"));			
 			return ret;
+		}
+
+		/// <summary>
+		/// Decodes Q encoded text: '_' is a space, "=XX" a byte
+		/// </summary>
+		/// <param name="text"></param>
+		/// <returns></returns>
+		static byte[] decodeQ(string text)
+		{
+			MemoryStream bytes=new MemoryStream();
+			for (int i=0;i<text.Length;i++)
+			{
+				if (text[i]=='=')
+				{
+					bytes.WriteByte(Convert.ToByte(text.Substring(i+1,2),16));
+					i+=2;
+				}
+				else bytes.WriteByte(text[i]=='_'?(byte)' ':(byte)text[i]);
+			}
+			return bytes.ToArray();
 		}
 
 		/// <summary>
@@ -456,8 +478,8 @@ namespace MailNotifier
 			string ActivationCode=RegFile.getActivationCode();
 			// Decrypts it 
 			Allera.Cryptography.Symmetric Symm=new Allera.Cryptography.Symmetric(Allera.Cryptography.Symmetric.SymmetricType.Rijndael);
-			Symm.Key="YOUR_ACTIVATION_KEY";
-			Symm.IV="YOUR_ACTIVATION_IV";
+			Symm.Key="7soAxvXe3OhzC2ljA4H4XRUlwQcA+Qc2OIJtV157hLI=";
+			Symm.IV="R84svmlJpqk16G0R22+VtA==";
 			string DecryptActivationCode=Symm.Decrypt(ActivationCode);
 			// Gets Encrypted Hardware Code
 			Allera.Cryptography.Hash Hash=new Allera.Cryptography.Hash(Allera.Cryptography.Hash.HashType.MD5);
@@ -595,9 +617,9 @@ namespace MailNotifier
 		static public string PopURL;
 		static public string Username;
 		static public string Password;
-		static public int    Port;
-		static public int    LoadMessages;
-		static public int    CheckInterval;
+		static public int    Port=110;
+		static public int    LoadMessages=10;
+		static public int    CheckInterval=10;
 		static public bool   RememberPassword;
 		static public bool   AutoStartup;
 		public const string BuyURL="https://www.regnow.com/softsell/nph-softsell.cgi?item=13124-5";
@@ -612,8 +634,8 @@ namespace MailNotifier
 		static string GetPwd(string password)
 		{
 			Allera.Cryptography.Symmetric Symm=new Allera.Cryptography.Symmetric(Allera.Cryptography.Symmetric.SymmetricType.Rijndael);
-			Symm.Key="YOUR_PASSWORD_KEY";
-			Symm.IV="YOUR_PASSWORD_IV";
+			Symm.Key="2mxrkr3mxObJXLovgZmaQ51BUFoKYd8d6aImBfhyLGc=";
+			Symm.IV="pHDRKGB7Viqv/lAOeSQ65w==";
 			return Symm.Decrypt(password);
 		}
 
@@ -625,8 +647,8 @@ namespace MailNotifier
 		static string SetPwd(string password)
 		{
 			Allera.Cryptography.Symmetric Symm=new Allera.Cryptography.Symmetric(Allera.Cryptography.Symmetric.SymmetricType.Rijndael);
-			Symm.Key="YOUR_PASSWORD_KEY";
-			Symm.IV="YOUR_PASSWORD_IV";
+			Symm.Key="2mxrkr3mxObJXLovgZmaQ51BUFoKYd8d6aImBfhyLGc=";
+			Symm.IV="pHDRKGB7Viqv/lAOeSQ65w==";
 			return Symm.Encrypt(password);
 		}
 
