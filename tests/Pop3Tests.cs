@@ -71,6 +71,42 @@ public class Pop3Tests
 	}
 
 	[Fact]
+	public void DeleteOfMessageGoneFromServerFailsAndLeavesNoBrokenSession()
+	{
+		TestMailbox.Clear();
+		TestMailbox.Put("First");
+		TestMailbox.Put("Second");
+		POP3 pop=TestMailbox.Connect();
+		MailboxInfo info=pop.GetList(10);
+		Assert.True(pop.Delete(info.Emails[1].ID,info.Emails[1].UIDL));
+		pop.Quit();
+		// The search for a deleted UIDL ends at message 1 and the session stays open
+		pop=TestMailbox.Connect();
+		Assert.False(pop.Delete(info.Emails[1].ID,info.Emails[1].UIDL));
+		Assert.Equal("No such message in mailbox",pop.GetLastError());
+		pop.Quit();
+		// "Second" was message 2, and the mailbox now holds one message
+		pop=TestMailbox.Connect();
+		Assert.False(pop.Delete(info.Emails[0].ID,info.Emails[0].UIDL));
+		Assert.Equal("Connection with server was lost",pop.GetLastError());
+	}
+
+	[Fact]
+	public void ListShowsNoDateForUnreadableDateAndNothingWhenTopFails()
+	{
+		TestMailbox.Clear();
+		TestMailbox.Put("Pacific","Date: Mon, 14 Dec 2026 10:00:00 -0800 (Pacific Standard Time)\r\n");
+		POP3 pop=TestMailbox.Connect();
+		Assert.Equal("",pop.GetList(10).Emails[0].Date);
+		pop.Quit();
+		// The message is expunged after login: its TOP fails
+		pop=TestMailbox.Connect();
+		TestMailbox.Clear();
+		Assert.Null(pop.GetList(10));
+		Assert.Equal("Connection with server was lost",pop.GetLastError());
+	}
+
+	[Fact]
 	public void ConnectReportsUnreachableServerAndWrongPassword()
 	{
 		POP3 pop=new POP3();

@@ -172,7 +172,7 @@ namespace MailNotifier
         {
             // Download the file
             WebClient webClient = new WebClient();
-            webClient.Credentials = CredentialCache.DefaultCredentials;
+            webClient.UseDefaultCredentials = false;
             webClient.DownloadFile(fileUri.AbsoluteUri, outputFile);
         }
     }

@@ -220,6 +220,7 @@ namespace MailNotifier
 			{
 				Quit();
 				lastError="Connection with server was lost";
+				return "";
 			}
 			// Extract UIDL
 			data=data.Remove(0,4);
@@ -241,6 +242,7 @@ namespace MailNotifier
 			{
 				Quit();
 				lastError="Connection with server was lost";
+				return 0;
 			}
 			// Extract size
 			data=data.Remove(0,4);
@@ -286,7 +288,7 @@ namespace MailNotifier
 				{
 					Quit();
 					lastError="Connection with server was lost";
-					break;
+					return null;
 				}
 				// Get ID
 				mailInfo.Emails[loadEmails-(i-(TotalMessages-loadEmails))]=new EmailInfo();
@@ -311,7 +313,8 @@ namespace MailNotifier
 					catch
 					{
 						datetime=datetime.Substring(0,datetime.LastIndexOf(" "));
-						mailInfo.Emails[loadEmails-(i-(TotalMessages-loadEmails))].Date=System.DateTime.Parse(datetime).ToShortDateString();
+						DateTime date;
+						mailInfo.Emails[loadEmails-(i-(TotalMessages-loadEmails))].Date=System.DateTime.TryParse(datetime,out date)?date.ToShortDateString():"";
 					}
 				}
 
@@ -323,7 +326,10 @@ namespace MailNotifier
 				mailInfo.Emails[loadEmails-(i-(TotalMessages-loadEmails))].Text=data;
 				// GET UIDL
 				mailInfo.Emails[loadEmails-(i-(TotalMessages-loadEmails))].UIDL=getUIDL(i);
+				// After an error getUIDL and getSize have closed the connection
+				if (lastError!="") return null;
 				mailInfo.Emails[loadEmails-(i-(TotalMessages-loadEmails))].TotalBytes=getSize(i);
+				if (lastError!="") return null;
 				LoadBytes+=mailInfo.Emails[loadEmails-(i-(TotalMessages-loadEmails))].TotalBytes;
 			}			
 			mailInfo.LoadBytes=LoadBytes;
@@ -345,7 +351,9 @@ namespace MailNotifier
 				num--;
 				luidl=getUIDL(num);
 			}
-			while (luidl!=UIDL && num>0);
+			while (luidl!=UIDL && luidl!="" && num>1);
+			// getUIDL has closed the connection
+			if (luidl=="") return false;
 			if (luidl!=UIDL) 
 			{
 				lastError="No such message in mailbox";
@@ -780,6 +788,7 @@ namespace MailNotifier
 							@"Software\Microsoft\Windows\CurrentVersion\Run",true);							
 						key.DeleteValue("AlleraSoft Mail Notifier", false);	
 					}
+					key.Close();
 				}
 				catch{}	
 			}
