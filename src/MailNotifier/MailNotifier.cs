@@ -51,7 +51,7 @@ namespace MailNotifier
 	public class POP3
 	{			
 		TcpClient client;
-		NetworkStream str;
+		NetworkStream stream;
 
 		public string GetLastError()
 		{
@@ -77,7 +77,7 @@ namespace MailNotifier
 			msg+="\r\n";
 			Byte[] szData=new Byte[10000];
 			int iTotLen=Encoding.ASCII.GetBytes(msg,0,msg.Length,szData,0);
-			str.Write(szData,0,iTotLen);
+			stream.Write(szData,0,iTotLen);
 		}
 
 		/// <summary>
@@ -90,18 +90,18 @@ namespace MailNotifier
 			string data="";
 			while(!data.EndsWith("\r\n"))
 			{
-				int dat=0;
-				while (!str.DataAvailable && dat<400)
+				int waits=0;
+				while (!stream.DataAvailable && waits<400)
 				{
-					dat++;
+					waits++;
 					Thread.Sleep(50);
 				}
-				if (dat==400) 
+				if (waits==400) 
 				{
 					data="-ERR";
 					return data;
 				}
-				int iRecd=str.Read(szData,0,10000);
+				int iRecd=stream.Read(szData,0,szData.Length);
 				data+=Encoding.ASCII.GetString(szData,0,iRecd);
 			}
 			return data;
@@ -117,18 +117,18 @@ namespace MailNotifier
 			string data="";
 			while(!data.EndsWith("\r\n.\r\n"))
 			{
-				int dat=0;				
-				while (!str.DataAvailable && dat<400) 
+				int waits=0;				
+				while (!stream.DataAvailable && waits<400) 
 				{
-					dat++;
+					waits++;
 					Thread.Sleep(50);
 				}
-				if (dat==400) 
+				if (waits==400) 
 				{
 					data="-ERR";
 					return data;
 				}
-				int iRecd=str.Read(szData,0,10000);
+				int iRecd=stream.Read(szData,0,szData.Length);
 				data+=Encoding.ASCII.GetString(szData,0,iRecd);
 			}
 			return data;
@@ -384,7 +384,7 @@ namespace MailNotifier
 			try
 			{
 				client=new TcpClient(url,port);
-				str=client.GetStream();
+				stream=client.GetStream();
 			}
 			catch
 			{
