@@ -744,13 +744,13 @@ namespace MailNotifier
 		{
 			// Path to config
 			string dirs=Path.GetDirectoryName(Application.UserAppDataPath);
-			string[] truefiles=Directory.GetFiles(dirs,"config.xml");
+			string[] configFiles=Directory.GetFiles(dirs,"config.xml");
 
 			// Try to open file
 			XmlDocument doc=new XmlDocument();
 			try
 			{
-				doc.Load(truefiles[0]);				
+				doc.Load(configFiles[0]);				
 				CheckInterval=int.Parse(doc["Options"]["CheckInterval"].InnerText);
 				LoadMessages=int.Parse(doc["Options"]["LoadMessages"].InnerText);
 				PopURL=doc["Options"]["PopURL"].InnerText;
