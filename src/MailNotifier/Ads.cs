@@ -46,10 +46,10 @@ namespace MailNotifier
                     ads[i].Description = doc["Ads"].ChildNodes[i]["Description"].InnerText;
                     ads[i].Image = doc["Ads"].ChildNodes[i]["Image"].InnerText;
 
-                    Boolean bDeletFile = false;
+                    Boolean bDeleteFile = false;
                     try
                     {
-                        bDeletFile = Boolean.Parse(doc["Ads"].ChildNodes[i]["Image"].Attributes["Update"].Value);
+                        bDeleteFile = Boolean.Parse(doc["Ads"].ChildNodes[i]["Image"].Attributes["Update"].Value);
                     }
                     catch { }
 
@@ -62,7 +62,7 @@ namespace MailNotifier
                     
                     try 
                     {
-                        if (bDeletFile)
+                        if (bDeleteFile)
                         {
                             File.Delete(FileName);
                             doc["Ads"].ChildNodes[i]["Image"].Attributes["Update"].Value = false.ToString();
@@ -147,8 +147,8 @@ namespace MailNotifier
 
                 if (ts.TotalDays > 3 || File.Exists(path) == false)
                 {
-                    Uri LocalUri = new Uri("http://www.downloads.example");
-                    Uri fileUri = new Uri(LocalUri, "ads.xml", true);
+                    Uri serverUri = new Uri("http://www.downloads.example");
+                    Uri fileUri = new Uri(serverUri, "ads.xml", true);
 
                     DownloadFile(fileUri, path);
                     load();
