@@ -45,8 +45,7 @@ namespace Allera.Cryptography
 
             byte[] hashBytes = mhash.ComputeHash(plainBytes);
 
-            String s = Convert.ToBase64String(hashBytes);
-            return s;
+            return Convert.ToBase64String(hashBytes);
         } 
         #endregion
 
@@ -139,7 +138,7 @@ namespace Allera.Cryptography
             csEncrypt.Write(byteinput, 0, byteinput.Length);
             csEncrypt.FlushFinalBlock();
             csEncrypt.Close();
-            return Convert.ToBase64String(msEncrypt.ToArray()); ;
+            return Convert.ToBase64String(msEncrypt.ToArray());
         }
 
         public String Decrypt(String TextToDecrypt)
@@ -155,7 +154,7 @@ namespace Allera.Cryptography
                 csDecrypt.Write(bytein, 0, bytein.Length);
                 csDecrypt.FlushFinalBlock();
                 csDecrypt.Close();
-                return Encoding.UTF8.GetString(msDecrypt.ToArray()); ;
+                return Encoding.UTF8.GetString(msDecrypt.ToArray());
             }
             catch
             {
